@@ -1,0 +1,54 @@
+using System.ComponentModel;
+using System.ComponentModel.DataAnnotations;
+
+using ProjectBase.Domain.DomainModel;
+using ProjectBase.Util.DataAnnotation;
+
+namespace TransportView.Core.Domain
+{
+    #region Client
+
+    /// <summary>
+    /// Members are virtual so NHibernate can build lazy-loading proxies over this entity.
+    /// </summary>
+    public class Client : Entity, INotifyPropertyChanged
+    {
+        private string _name;
+        
+        #region PropertyChanged
+
+        public virtual event PropertyChangedEventHandler PropertyChanged;
+
+        private void onPropertyChanged(string propertyName)
+        {
+            if (PropertyChanged != null)
+            {
+                PropertyChanged(this, new PropertyChangedEventArgs(propertyName));
+            }
+        }
+
+        #endregion
+
+        #region Properties
+
+        [DomainSignature]
+        [Required(AllowEmptyStrings = false, ErrorMessage = "Поле 'Название' обязательно для заполнения.")]
+        [StringLength(250)]
+        public virtual string Name
+        {
+            get { return _name; }
+            set
+            {
+                // The value is stored before validation, so if ValidateProperty throws, the field
+                // keeps the rejected value and no PropertyChanged is raised.
+                _name = value;
+                Validator.ValidateProperty(this, "Name", _name);
+                onPropertyChanged("Name");
+            }
+        }
+
+        #endregion
+    }
+
+    #endregion
+}
