@@ -76,9 +76,8 @@ namespace ProjectsInfo
 					// StringFileInfo blocks are left alone.
 					const string begin_block = @"(?<prefix>BEGIN\s+BLOCK ""StringFileInfo""\s+BEGIN\s+BLOCK ""041904b0""\s+BEGIN)";
 					const string value_string_pattern = @"VALUE ""\w+"", "".*?""\s+";
-					// The pattern requires exactly one VALUE line between the block's BEGIN and
-					// END, so a block that already holds several VALUE lines is not matched and
-					// stays unchanged.
+					// With Singleline the lazy ".*?" runs on to the last quote before END, so the
+					// block is matched however many VALUE lines it holds.
 					text = Regex.Replace(
 						text, begin_block + @"\s+" + value_string_pattern + "END",
 						(Match m) =>
