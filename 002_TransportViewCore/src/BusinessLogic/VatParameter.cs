@@ -19,9 +19,9 @@ namespace TransportView.Core.BusinessLogic
 
 		public float GetVatForDate(DateTime date)
 		{
-			// A rate applies only from strictly after its BeginDate, so a run dated exactly on the
-			// begin date gets the previous rate.
-			var appropriate = _vats.Where(tax => tax.BeginDate < date);
+			// A rate applies from its BeginDate on, so a run dated exactly on the begin date gets
+			// the new rate.
+			var appropriate = _vats.Where(tax => tax.BeginDate <= date);
 			// Max relies on ValueAddedTax ordering; no earlier rate leaves vat null and reading
 			// Value throws.
 			var vat = appropriate.Max();

@@ -3,6 +3,7 @@ using System.ComponentModel.DataAnnotations;
 
 using ProjectBase.Domain.DomainModel;
 using ProjectBase.Util.DataAnnotation;
+using Validator = ProjectBase.Util.DataAnnotation.Validator;
 
 namespace TransportView.Core.Domain
 {

@@ -61,8 +61,8 @@ namespace TransportView.Core.Domain
 
 		private void onPropertyChanged(string propertyName)
 		{
-			// Notifications are dropped while an edit is open, and neither EndEdit nor CancelEdit
-			// raises them afterwards.
+			// Notifications are held back while an edit is open: EndEdit raises them for what the
+			// edit changed, and CancelEdit, which restores the values, raises none.
 			if (PropertyChanged != null && !_inTransaction)
 			{
 				PropertyChanged(this, new PropertyChangedEventArgs(propertyName));
@@ -122,8 +122,17 @@ namespace TransportView.Core.Domain
             {
                 return;
             }
+            var backup = _dataBackup;
             _dataBackup = new ValueAddedTaxData();
             _inTransaction = false;
+            if (backup.BeginDate != _data.BeginDate)
+            {
+                onPropertyChanged("BeginDate");
+            }
+            if (backup.Value != _data.Value)
+            {
+                onPropertyChanged("Value");
+            }
         }
 
         //Отмена транзакции. Данные объекта восстанавливаются, и флаг транзакции опускается.
