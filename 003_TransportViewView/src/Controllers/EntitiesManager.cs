@@ -53,6 +53,15 @@ namespace TransportView.View.Controllers
         #endregion
 
         #region Public methods
+
+        /// <summary>
+        /// True when a saved list has changed since construction or the last Save.
+        /// </summary>
+        public bool IsModified()
+        {
+            return Clients.IsModified || Drivers.IsModified || RunPoints.IsModified
+                || Trucks.IsModified || Runs.IsModified || Vats.IsModified;
+        }
         
         /// <summary>
         /// Inserts new records, then updates existing ones, then deletes pending removals, and then
