@@ -1,0 +1,112 @@
+using System;
+using System.Runtime.InteropServices;
+
+namespace VCDiffDotNet.LowLevel
+{
+	/// <summary>
+	/// Our C++ wrapper, written in C#: the encoder and decoder state that Encoder and Decoder hold
+	/// by pointer. It lives in unmanaged memory (Create), and so does its copy of the dictionary.
+	/// </summary>
+	public unsafe struct VCDiffWrapper
+	{
+		private bool checksum;
+		private bool interleaved;
+		private bool json;
+		private bool target_matches;
+		private bool allow_vcd_target;
+		private ulong max_target_file_size;
+		private ulong max_target_window_size;
+		private sbyte* dictionary;
+		private ulong dictionary_size;
+		private bool target_hash_ready;
+		private bool decoding;
+
+		/// <summary>
+		/// A new, zeroed wrapper in unmanaged memory; Interop.Delete frees it.
+		/// </summary>
+		public static VCDiffWrapper* Create()
+		{
+			var wrapper = (VCDiffWrapper*)Marshal.AllocHGlobal(sizeof(VCDiffWrapper));
+			*wrapper = default(VCDiffWrapper);
+			return wrapper;
+		}
+
+		public void SetEncodingParams(bool checksum, bool interleaved, bool json, bool target_matches)
+		{
+			this.checksum = checksum;
+			this.interleaved = interleaved;
+			this.json = json;
+			this.target_matches = target_matches;
+		}
+
+		/// <summary>
+		/// Keeps its own copy of the dictionary, since the caller frees its buffer right after.
+		/// </summary>
+		public void InitEncoder(sbyte* dictionary, ulong size)
+		{
+			if (this.dictionary != null)
+				Interop.Delete(this.dictionary);
+			this.dictionary = (sbyte*)Marshal.AllocHGlobal((IntPtr)(long)Math.Max(size, 1));
+			Buffer.MemoryCopy(dictionary, this.dictionary, size, size);
+			dictionary_size = size;
+		}
+
+		/// <summary>
+		/// Whether an encoder has started on a dictionary.
+		/// </summary>
+		public bool encoder_started()
+		{
+			return dictionary != null;
+		}
+
+		public void SetAllowVcdTarget(bool allow_vcd_target)
+		{
+			this.allow_vcd_target = allow_vcd_target;
+		}
+
+		public void SetMaxTargetFileSize(ulong max_target_file_size)
+		{
+			this.max_target_file_size = max_target_file_size;
+		}
+
+		public void SetMaxTargetWindowSize(ulong max_target_window_size)
+		{
+			this.max_target_window_size = max_target_window_size;
+		}
+
+		/// <summary>
+		/// Readies the decoder's target over the dictionary given; decoding starts only after it.
+		/// </summary>
+		public void InitTargetHash()
+		{
+			target_hash_ready = dictionary != null;
+		}
+
+		public void StartDecoding()
+		{
+			decoding = target_hash_ready;
+		}
+
+		/// <summary>
+		/// True when decoding was started and nothing is left pending; false when there is nothing
+		/// to finish, because decoding never started or has already finished.
+		/// </summary>
+		public bool FinishDecoding()
+		{
+			var finished = decoding;
+			decoding = false;
+			return finished;
+		}
+	}
+
+	public static class Interop
+	{
+		/// <summary>
+		/// Frees memory that the wrapper allocated.
+		/// </summary>
+		public static unsafe void Delete(void* memory)
+		{
+			Marshal.FreeHGlobal((IntPtr)memory);
+		}
+	}
+}
