@@ -8,7 +8,7 @@ namespace TransportView.View.Views
 
   using log4net;
 
-  using ProjectBase.Util.Logger;
+  using static ProjectBase.Util.Logger;
 
   using DevExpress.Xpf.Core;
 
