@@ -44,8 +44,6 @@ namespace VCDiffDotNet.LowLevel
 		/// </summary>
 		public void InitEncoder(sbyte* dictionary, ulong size)
 		{
-			if (this.dictionary != null)
-				Interop.Delete(this.dictionary);
 			this.dictionary = (sbyte*)Marshal.AllocHGlobal((IntPtr)(long)Math.Max(size, 1));
 			Buffer.MemoryCopy(dictionary, this.dictionary, size, size);
 			dictionary_size = size;

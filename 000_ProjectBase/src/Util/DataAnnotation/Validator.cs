@@ -25,7 +25,7 @@ namespace ProjectBase.Util.DataAnnotation
         public static IEnumerable<ErrorInfo> GetErrors(object instance)
         {
             return instance.GetType().GetProperties()
-                .SelectMany(p => getErrors(Attribute.GetCustomAttributes(p, typeof(ValidationAttribute), true), p.Name, () => p.GetValue(instance, null)));
+                .SelectMany(p => GetErrors(instance.GetType(), p.Name, p.GetValue(instance, null)));
         }
 
         /// <summary>
@@ -33,13 +33,9 @@ namespace ProjectBase.Util.DataAnnotation
         /// </summary>
         public static IEnumerable<ErrorInfo> GetErrors(Type type, string propertyName, object value)
         {
-            return getErrors(Attribute.GetCustomAttributes(type.GetProperty(propertyName), typeof(ValidationAttribute), true), propertyName, () => value);
-        }
-
-        private static IEnumerable<ErrorInfo> getErrors(object[] attributes, string propertyName, Func<object> value)
-        {
-            return attributes.Cast<ValidationAttribute>()
-                .Where(a => !a.IsValid(value()))
+            return Attribute.GetCustomAttributes(type.GetProperty(propertyName), typeof(ValidationAttribute), true)
+                .Cast<ValidationAttribute>()
+                .Where(a => !a.IsValid(value))
                 .Select(a => new ErrorInfo(a.FormatErrorMessage(propertyName)))
                 .ToList();
         }
