@@ -105,6 +105,15 @@ namespace Tests
 		}
 
 		[Fact]
+		public void UpdateVersionInfoRc_Utf16FileWithBomAndCodePagePragma_IsUpdatedAndKeepsOneBom()
+		{
+			var file = write("u.rc", "\uFEFF#pragma code_page(1251)\r\n FILEVERSION 1,0,0,0\r\n", new UnicodeEncoding(false, false));
+			for (var run = 0; run < 2; run++)
+				task(new UpdateVersionInfoRcTask { Filename = file, Version = "5.6.7.8" }).Execute();
+			Assert.Equal("\uFEFF#pragma code_page(1251)\r\n FILEVERSION 5,6,7,8\r\n", Encoding.Unicode.GetString(File.ReadAllBytes(file)));
+		}
+
+		[Fact]
 		public void SharedErrorPaths_GiveBuildException()
 		{
 			var file = write("AssemblyInfo.cs", AssemblyInfo);

@@ -62,10 +62,11 @@ namespace ProjectsInfo
 					var matchDefault = Regex.Match(textDefault, @"#pragma code_page\((?<cp>\d+)\)", RegexOptions.IgnoreCase);
 					var matchAscii = Regex.Match(textAscii, @"#pragma code_page\((?<cp>\d+)\)", RegexOptions.IgnoreCase);
 					Encoding fileEncoding;
-					// The UTF-16LE reading takes precedence; an unknown code page number makes
-					// GetEncoding throw, and that is reported as a BuildException.
+					// The UTF-16LE reading takes precedence: a pragma found in it means the file is
+					// UTF-16LE, whatever code page it names. An unknown code page number in an
+					// 8-bit file makes GetEncoding throw, and that is reported as a BuildException.
 					if (matchDefault.Success)
-						fileEncoding = Encoding.GetEncoding(int.Parse(matchDefault.Groups["cp"].Value));
+						fileEncoding = encodingDefault;
 					else if (matchAscii.Success)
 						fileEncoding = Encoding.GetEncoding(int.Parse(matchAscii.Groups["cp"].Value));
 					else fileEncoding = encodingDefault;
@@ -106,9 +107,10 @@ namespace ProjectsInfo
 					// ArgumentNullException, which is reported as an encoding error.
 					updateVersion(ref text, Version);
 
-					// The text is written back in the encoding it was read with; WriteAllText may
-					// add a preamble such as a BOM for that encoding.
-					File.WriteAllText(file, text, fileEncoding);
+					// The text is written back in the encoding it was read with. GetString kept a
+					// byte-order mark as the text's first character, so GetBytes writes it back
+					// once, and a file without one stays without.
+					File.WriteAllBytes(file, fileEncoding.GetBytes(text));
 
 					Log(Level.Info, "VersionInfo in resource file '{0}' updated.", file);
 				}
