@@ -73,6 +73,7 @@ namespace Tests
 			Assert.True(rate.Equals(new ValueAddedTax { BeginDate = RateChange, Value = 20.005f }));
 			Assert.False(rate.Equals(new ValueAddedTax { BeginDate = RateChange, Value = 20.02f }));
 			Assert.Equal(0, rate.CompareTo(new ValueAddedTax { BeginDate = RateChange, Value = 20.005f }));
+			Assert.Contains(new ValueAddedTax { BeginDate = RateChange, Value = 20.005f }, new HashSet<ValueAddedTax> { rate });
 
 			rate.BeginEdit();
 			rate.Value = 25;

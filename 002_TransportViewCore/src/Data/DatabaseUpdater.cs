@@ -93,7 +93,7 @@ namespace TransportView.Core.Data
 			if (!Path.IsPathRooted(dataSource))
 				dataSource = Path.Combine(PathHelper.StartupPath, dataSource);
 			// Overwriting is allowed, so two backups within the same second replace each other.
-			var backupFilename = string.Format("{0}_{1:yyyy-MM-dd_hhmmss}.backup", dataSource, DateTime.Now);
+			var backupFilename = string.Format("{0}_{1:yyyy-MM-dd_HHmmss}.backup", dataSource, DateTime.Now);
 			File.Copy(dataSource, backupFilename, true);
 		}
 
@@ -138,7 +138,9 @@ namespace TransportView.Core.Data
 				{
 					var stream = Assembly.GetExecutingAssembly().GetManifestResourceStream(Filename);
 					// Scripts are read with the system default code page, not a fixed encoding.
-					var script = new StreamReader(stream, Encoding.Default).ReadToEnd();
+					string script;
+					using (var reader = new StreamReader(stream, Encoding.Default))
+						script = reader.ReadToEnd();
 
 					command.Transaction = transaction;
 					command.CommandText = script;

@@ -40,10 +40,10 @@ namespace TransportView.Core.Domain
             get { return _name; }
             set
             {
-                // The value is stored before validation, so if ValidateProperty throws, the field
-                // keeps the rejected value and no PropertyChanged is raised.
+                // The value is validated before it is stored, so if ValidateProperty throws, the
+                // field keeps its previous value and no PropertyChanged is raised.
+                Validator.ValidateProperty(this, "Name", value);
                 _name = value;
-                Validator.ValidateProperty(this, "Name", _name);
                 onPropertyChanged("Name");
             }
         }

@@ -40,10 +40,10 @@ namespace TransportView.Core.Domain
             get { return _firstName; }
             set
             {
-                // As in the other setters, the value is stored before validation, so a rejected
-                // value stays in the field.
+                // As in the other setters, the value is validated before it is stored, so a
+                // rejected value never reaches the field.
+                Validator.ValidateProperty(this, "FirstName", value);
                 _firstName = value;
-                Validator.ValidateProperty(this, "FirstName", _firstName);
                 onPropertyChanged("FirstName");
             }
         }
@@ -56,8 +56,8 @@ namespace TransportView.Core.Domain
             get { return _lastName; }
             set
             {
+                Validator.ValidateProperty(this, "LastName", value);
                 _lastName = value;
-                Validator.ValidateProperty(this, "LastName", _lastName);
                 onPropertyChanged("LastName");
             }
         }
@@ -69,8 +69,8 @@ namespace TransportView.Core.Domain
             get { return _patronymic; }
             set
             {
+                Validator.ValidateProperty(this, "Patronymic", value);
                 _patronymic = value;
-                Validator.ValidateProperty(this, "Patronymic", _patronymic);
                 onPropertyChanged("Patronymic");
             }
         }

@@ -85,10 +85,10 @@ namespace TransportView.Core.Domain
             get { return _loadDescription; }
             set
             {
-                // The text is stored first. A ValidationException then leaves the rejected text in
+                // The text is validated first. A ValidationException leaves the previous text in
                 // the field and skips the notification.
+                Validator.ValidateProperty(this, "LoadDescription", value);
                 _loadDescription = value;
-                Validator.ValidateProperty(this, "LoadDescription", _loadDescription);
                 onPropertyChanged("LoadDescription");
             }
         }

@@ -42,10 +42,10 @@ namespace TransportView.Core.Domain
             get { return _name; }
             set
             {
-                // The name is stored before validation, so a rejected name stays in the field
-                // without a change notification.
-                _name = value;                
-                Validator.ValidateProperty(this, "Name", _name);
+                // The name is validated before it is stored, so a rejected name never reaches the
+                // field and raises no change notification.
+                Validator.ValidateProperty(this, "Name", value);
+                _name = value;
                 onPropertyChanged("Name");
             }
         }

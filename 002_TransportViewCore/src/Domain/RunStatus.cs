@@ -43,8 +43,8 @@ namespace TransportView.Core.Domain
             get { return _name; }
             set
             {
+                Validator.ValidateProperty(this, "Name", value);
                 _name = value;
-                Validator.ValidateProperty(this, "Name", _name);
                 onPropertyChanged("Name");
             }
         }

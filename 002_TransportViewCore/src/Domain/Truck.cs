@@ -33,10 +33,10 @@ namespace TransportView.Core.Domain
     		get { return _licensePlate; }
     		set
     		{
-    			// The field is set before validation, so the new value stays stored even if
-    			// ValidateProperty throws.
+    			// The field is set only after validation, so a value that ValidateProperty
+    			// rejects is not stored.
+                Validator.ValidateProperty(this, "LicensePlate", value);
     			_licensePlate = value;
-                Validator.ValidateProperty(this, "LicensePlate", _licensePlate);
     			// Raised on every assignment, even when the value is unchanged.
     			onPropertyChanged("LicensePlate");
     		}
@@ -53,9 +53,9 @@ namespace TransportView.Core.Domain
             get { return _make; }
             set
             {
-                // Same order as LicensePlate: assign, validate, then notify.
+                // Same order as LicensePlate: validate, assign, then notify.
+                Validator.ValidateProperty(this, "Make", value);
                 _make = value;
-                Validator.ValidateProperty(this, "Make", _make);
                 onPropertyChanged("Make");
             }
         }
@@ -71,8 +71,8 @@ namespace TransportView.Core.Domain
             get { return _model; }
             set
             {
+                Validator.ValidateProperty(this, "Model", value);
                 _model = value;
-                Validator.ValidateProperty(this, "Model", _model);
                 onPropertyChanged("Model");
             }
         }

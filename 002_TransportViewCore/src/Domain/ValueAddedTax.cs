@@ -83,7 +83,8 @@ namespace TransportView.Core.Domain
 
         public override int GetHashCode() 
         {
-            return BeginDate.GetHashCode() + Value.GetHashCode();
+            // Only the date: rates that Equals takes as equal may differ in Value.
+            return BeginDate.GetHashCode();
         }
 
 		public virtual int CompareTo(ValueAddedTax other)
