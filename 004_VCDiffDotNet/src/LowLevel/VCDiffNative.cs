@@ -16,11 +16,13 @@ namespace VCDiffDotNet.LowLevel
 		private unsafe VCDiffWrapper* vcdiffWrapper;
 
 		/// <summary>
-		/// Creates a fresh native wrapper on each call and applies the encoding flags before the
-		/// dictionary is loaded. The result is whatever the native encoder reports as started.
+		/// Creates a fresh native wrapper on each call, freeing the one before, and applies the
+		/// encoding flags before the dictionary is loaded. The result is whatever the native encoder
+		/// reports as started.
 		/// </summary>
 		public unsafe bool InitEncoder(byte[] source, bool checksum, bool interleaved, bool json, bool target_matches)
 		{
+			VCDiffWrapper.Delete(vcdiffWrapper);
 			vcdiffWrapper = VCDiffWrapper.Create();
 			vcdiffWrapper->SetEncodingParams(checksum, interleaved, json, target_matches);
 
@@ -56,13 +58,15 @@ namespace VCDiffDotNet.LowLevel
 		// Protected implementation of Dispose pattern.
 		protected virtual unsafe void Dispose(bool disposing)
 		{
+			// The native wrapper is freed by Dispose and by the finalizer alike.
+			VCDiffWrapper.Delete(vcdiffWrapper);
 			if (!disposing)
 			{
 				return;
 			}
 
-			// Only an explicit Dispose clears the pointer. The finalizer path returns early and
-			// leaves it untouched.
+			// Only an explicit Dispose clears the pointer. The finalizer path returns early, as
+			// the object is not used again.
 			vcdiffWrapper = null;
 		}
 
@@ -81,6 +85,7 @@ namespace VCDiffDotNet.LowLevel
 
 		public unsafe void InitDecoder(byte[] source, bool allow_vcd_target, int max_target_file_size, int max_target_window_size)
 		{
+			VCDiffWrapper.Delete(vcdiffWrapper);
 			vcdiffWrapper = VCDiffWrapper.Create();
 			vcdiffWrapper->SetAllowVcdTarget(allow_vcd_target);
 			// The int limits are widened to ulong for the native setters.
@@ -92,7 +97,7 @@ namespace VCDiffDotNet.LowLevel
 			try
 			{
 				Marshal.Copy(source, 0, unmanagedPointer, source.Length);
-				vcdiffWrapper->InitEncoder((sbyte*)unmanagedPointer.ToPointer(), (ulong)(source.Length));
+				vcdiffWrapper->InitDecoder((sbyte*)unmanagedPointer.ToPointer(), (ulong)(source.Length));
 
 			}
 			finally
@@ -130,6 +135,8 @@ namespace VCDiffDotNet.LowLevel
 		// Protected implementation of Dispose pattern.
 		protected virtual unsafe void Dispose(bool disposing)
 		{
+			// The native wrapper is freed by Dispose and by the finalizer alike.
+			VCDiffWrapper.Delete(vcdiffWrapper);
 			if (!disposing)
 			{
 				return;

@@ -5,7 +5,7 @@ namespace VCDiffDotNet.LowLevel
 {
 	/// <summary>
 	/// Our C++ wrapper, written in C#: the encoder and decoder state that Encoder and Decoder hold
-	/// by pointer. It lives in unmanaged memory (Create), and so does its copy of the dictionary.
+	/// by pointer. It lives in unmanaged memory (Create), and so do its copies of the dictionaries.
 	/// </summary>
 	public unsafe struct VCDiffWrapper
 	{
@@ -18,6 +18,7 @@ namespace VCDiffDotNet.LowLevel
 		private ulong max_target_window_size;
 		private sbyte* dictionary;
 		private ulong dictionary_size;
+		private sbyte* decoder_dictionary;
 		private bool target_hash_ready;
 		private bool decoding;
 
@@ -40,13 +41,38 @@ namespace VCDiffDotNet.LowLevel
 		}
 
 		/// <summary>
+		/// Frees a wrapper from Create together with its dictionary copies; null is ignored.
+		/// </summary>
+		public static void Delete(VCDiffWrapper* wrapper)
+		{
+			if (wrapper == null) return;
+			Interop.Delete(wrapper->dictionary);
+			Interop.Delete(wrapper->decoder_dictionary);
+			Interop.Delete(wrapper);
+		}
+
+		/// <summary>
 		/// Keeps its own copy of the dictionary, since the caller frees its buffer right after.
 		/// </summary>
 		public void InitEncoder(sbyte* dictionary, ulong size)
 		{
-			this.dictionary = (sbyte*)Marshal.AllocHGlobal((IntPtr)(long)Math.Max(size, 1));
-			Buffer.MemoryCopy(dictionary, this.dictionary, size, size);
+			this.dictionary = copy(dictionary, size);
 			dictionary_size = size;
+		}
+
+		/// <summary>
+		/// The decoder's dictionary, copied as InitEncoder copies the encoder's.
+		/// </summary>
+		public void InitDecoder(sbyte* dictionary, ulong size)
+		{
+			decoder_dictionary = copy(dictionary, size);
+		}
+
+		private static sbyte* copy(sbyte* source, ulong size)
+		{
+			var copy = (sbyte*)Marshal.AllocHGlobal((IntPtr)(long)Math.Max(size, 1));
+			Buffer.MemoryCopy(source, copy, size, size);
+			return copy;
 		}
 
 		/// <summary>
@@ -73,11 +99,12 @@ namespace VCDiffDotNet.LowLevel
 		}
 
 		/// <summary>
-		/// Readies the decoder's target over the dictionary given; decoding starts only after it.
+		/// Readies the decoder's target over the dictionary InitDecoder gave; decoding starts only
+		/// after it.
 		/// </summary>
 		public void InitTargetHash()
 		{
-			target_hash_ready = dictionary != null;
+			target_hash_ready = decoder_dictionary != null;
 		}
 
 		public void StartDecoding()
