@@ -39,7 +39,7 @@ namespace TransportView.View.Views
                             "Документ Excel (*.xlsx)|*.xlsx|" +
                             "Веб-страница (*.html)|*.html|" +
                             "Текстовый документ (*.txt)|*.txt";
-            dialog.DefaultExt = "*.xlsx";
+            dialog.DefaultExt = "xlsx";
             
             // ShowDialog returns bool?, and comparing with true treats cancel and null alike.
             if (dialog.ShowDialog(this) == true)

@@ -319,7 +319,9 @@ namespace TransportView.View.Views {
         private void DXWindow_Closing(object sender, CancelEventArgs e) {
             try {
                 // Save.CanExecute runs cmdSave_CanExecute, so the prompt appears only when the
-                // model reports changes. Any answer other than Yes or No cancels closing.
+                // model reports changes. Any answer other than Yes or No cancels closing, and so
+                // does a save that fails: cmdSave_Executed only logs its error, and the model
+                // stays modified.
                 if (ApplicationCommands.Save.CanExecute(null, this)) {
                     var answer = DXMessageBox.Show(
                         this,
@@ -332,6 +334,7 @@ namespace TransportView.View.Views {
                             break;
                         case MessageBoxResult.Yes:
                             ApplicationCommands.Save.Execute(null, this);
+                            e.Cancel = _model.IsModified();
                             break;
                         default:
                             e.Cancel = true;

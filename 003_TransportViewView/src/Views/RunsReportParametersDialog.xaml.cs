@@ -174,7 +174,8 @@ namespace TransportView.View.Views
       // Логирование возможных проблем при формировании отчета
       catch (Exception ex)
       {
-        // A failure is only logged; the dialog stays open and the user is not shown an error.
+        // The failure is logged, and the "DelegateAppender" shows it to the user in a message
+        // box; the dialog stays open.
         Log.Error(ex.FormatExceptionMessage(), ex);
       }
     }

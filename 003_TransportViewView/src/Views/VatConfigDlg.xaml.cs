@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Collections.Specialized;
 using System.Linq;
 using System.Windows.Controls;
 using DevExpress.Xpf.Core;
@@ -30,9 +31,12 @@ namespace TransportView.View.Views
             // The base rate is the smallest entry by the type's own comparison, the same entry the
             // row filter hides.
             lblBaseVat.Content = string.Format("{0:F0}%", _model.Vats.Min().Value);
-            _model.Vats.PersistentEntitiesObservableCollection.CollectionChanged += (e, p) => {
+            NotifyCollectionChangedEventHandler vatsChanged = (e, p) => {
                 updateSummary();
             };
+            _model.Vats.PersistentEntitiesObservableCollection.CollectionChanged += vatsChanged;
+            // The model outlives the dialog, so the handler is removed when the dialog closes.
+            Closed += (e, p) => _model.Vats.PersistentEntitiesObservableCollection.CollectionChanged -= vatsChanged;
 
             tableViewVats.CellValueChanged += (e, p) => {
                 updateSummary();
