@@ -23,7 +23,7 @@ namespace VCDiffDotNet.LowLevel
 		private bool decoding;
 
 		/// <summary>
-		/// A new, zeroed wrapper in unmanaged memory; Interop.Delete frees it.
+		/// A new, zeroed wrapper in unmanaged memory; VCDiffWrapper.Delete frees it.
 		/// </summary>
 		public static VCDiffWrapper* Create()
 		{
