@@ -1,5 +1,5 @@
 // Stand-in for NAnt.Core (the NAnt build tool is served by no registry): only what the
-// ProjectsInfo tasks use. The host (NAnt, or 001_ProjectsInfo/example) creates a task, sets its
+// ProjectsInfo tasks use. The host (NAnt, or ProjectsInfo/example) creates a task, sets its
 // attributes and calls Execute().
 using System;
 
