@@ -19,8 +19,7 @@ namespace TransportView.Core.BusinessLogic
 		{
 			// Each run is priced at the VAT rate in force on its own date, but only its net amount
 			// is summed here.
-			var result = _runs.Sum(r => new SumTotalComputer(new VatParameter(_vats).GetVatForDate(r.Date)).GetTotalWithoutVat(r.CostPerTon, r.LoadTotalWeight));
-			return result;
+			return _runs.Sum(r => new SumTotalComputer(new VatParameter(_vats).GetVatForDate(r.Date)).GetTotalWithoutVat(r.CostPerTon, r.LoadTotalWeight));
 		}
 
 		public float GetTotalVats()

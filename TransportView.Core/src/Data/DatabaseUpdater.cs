@@ -102,7 +102,7 @@ namespace TransportView.Core.Data
 			using (var versionCheck = connection.CreateCommand())
 			{
 				versionCheck.CommandText = "SELECT count(name) FROM sqlite_master WHERE type='table' AND name='MigrationHistory'";
-				var migrationHistoryTableCreated = (long) versionCheck.ExecuteScalar() == 1 ? true : false;
+				var migrationHistoryTableCreated = (long) versionCheck.ExecuteScalar() == 1;
 				// A database without the history table is treated as version 1.
 				if (!migrationHistoryTableCreated) // if no migration history table created, we has only initial database structure w/o any updates
 					return 1;

@@ -83,7 +83,7 @@ namespace TransportView.View.Views
 
           // The chosen driver, truck and destination go to the report header, while a status
           // filter only narrows the rows.
-          reportRuns.Driver = (Driver)cmbOneDriver.SelectedItem;
+          reportRuns.Driver = opt;
         }
 
         if (rbxOneTruck.IsChecked == true)
@@ -91,7 +91,7 @@ namespace TransportView.View.Views
           var opt = (Truck)cmbOneTruck.SelectedItem;
           runs = runs.Where(r => r.Truck.Equals(opt));
 
-          reportRuns.Truck = (Truck)cmbOneTruck.SelectedItem;
+          reportRuns.Truck = opt;
         }
 
         if (rbxOneDestination.IsChecked == true)
@@ -99,7 +99,7 @@ namespace TransportView.View.Views
           var opt = (RunPoint)cmbOneDestination.SelectedItem;
           runs = runs.Where(r => r.Destination.Equals(opt));
 
-          reportRuns.Destination = (RunPoint)cmbOneDestination.SelectedItem;
+          reportRuns.Destination = opt;
         }
 
         if (rbxOneStatus.IsChecked == true)

@@ -167,7 +167,7 @@ namespace VCDiffDotNet.LowLevel
 			bytes = new byte[asize];
 			IntPtr pBytes = new IntPtr(buff);
 			Marshal.Copy(pBytes, bytes, 0, asize);
-			Interop.Delete((void *)buff);
+			Interop.Delete(buff);
 
 			return bytes;
 		}
