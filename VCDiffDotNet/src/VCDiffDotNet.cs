@@ -32,8 +32,8 @@ namespace VCDiffDotNet
 			target_matches = false;
 			// Both limits default to 64 MiB. They are stored as int and widened to ulong when
 			// handed to the native decoder.
-			max_target_file_size = 67108864;
-			max_target_window_size = 67108864;
+			max_target_file_size = (int)kDefaultMaxTargetSize;
+			max_target_window_size = (int)kDefaultMaxTargetSize;
 		}
 
 		public int BufferSize
