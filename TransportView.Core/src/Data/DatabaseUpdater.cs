@@ -30,8 +30,8 @@ namespace TransportView.Core.Data
 						.Where(n => regex.IsMatch(n))
 						.Select(n =>
 						        	{
-						        		var token = regex.Match(n);
-						        		return new SqlScript(token.Groups[0].Value, int.Parse(token.Groups[1].Value), int.Parse(token.Groups[2].Value));
+						        		var match = regex.Match(n);
+						        		return new SqlScript(match.Groups[0].Value, int.Parse(match.Groups[1].Value), int.Parse(match.Groups[2].Value));
 						        	}).OrderBy(ss => ss.From)
 						.ToArray();
 				}

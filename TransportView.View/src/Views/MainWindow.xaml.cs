@@ -437,7 +437,7 @@ namespace TransportView.View.Views {
             
             restorePanel(pnlDomainObjectDetails);
 
-            var culturru = CultureInfo.GetCultureInfo("ru-RU");
+            var ruCulture = CultureInfo.GetCultureInfo("ru-RU");
             // The VAT rate is chosen by the run's date, so runs from different periods can use
             // different rates.
             float vatRate = new VatParameter(_model.Vats).GetVatForDate(newRunRow.Date);
@@ -445,16 +445,16 @@ namespace TransportView.View.Views {
 
             float totalWithoutVat = stc.GetTotalWithoutVat(newRunRow.CostPerTon, newRunRow.LoadTotalWeight);
             float totalVat = stc.GetTotalVat(totalWithoutVat);
-            float totalVithVat = stc.GetTotalWithVat(totalWithoutVat);
+            float totalWithVat = stc.GetTotalWithVat(totalWithoutVat);
 
             tbkRunCostPerTon.Text = String.Format("{0:F2}р./т.", newRunRow.CostPerTon);
             // Shows up to three decimals and drops trailing zeros. 12.5 gives "12.5т.".
             tbkRunLoadTotalWeight.Text = String.Format("{0:0.###}т.", newRunRow.LoadTotalWeight);
-            tbkRunTotalWithoutVat.Text = totalWithoutVat.ToString("C", culturru);
+            tbkRunTotalWithoutVat.Text = totalWithoutVat.ToString("C", ruCulture);
             // The rate is shown as a whole percent. A rate of 20 gives "Сумма НДС (20%):".
             tbkRunTotalVatLbl.Text = String.Format("Сумма НДС ({0:F0}%):", vatRate);
-            tbkRunTotalVat.Text = totalVat.ToString("C", culturru);
-            tbkRunTotalWithVat.Text = totalVithVat.ToString("C", culturru);
+            tbkRunTotalVat.Text = totalVat.ToString("C", ruCulture);
+            tbkRunTotalWithVat.Text = totalWithVat.ToString("C", ruCulture);
         }
 
         private void tableViewRuns_CellValueChanged(object sender, CellValueChangedEventArgs e) {

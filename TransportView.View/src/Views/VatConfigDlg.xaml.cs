@@ -89,8 +89,8 @@ namespace TransportView.View.Views
                         pvat = cvat;
                     }
                     lines.AddRange(ls.Skip(1));
-                    var cat = vatList.Last();
-                    lines.Add(string.Format("С {0:dd.MM.yyyy}: {1:F0}%", cat.BeginDate, cat.Value));
+                    var lastVat = vatList.Last();
+                    lines.Add(string.Format("С {0:dd.MM.yyyy}: {1:F0}%", lastVat.BeginDate, lastVat.Value));
                     break;
                 }
             }
